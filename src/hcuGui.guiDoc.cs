@@ -1,0 +1,340 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+partial class guiDoc : System.Windows.Forms.Form {
+
+	private unsafe manager* m;
+
+	private System.Windows.Forms.VScrollBar v;
+	private System.Windows.Forms.HScrollBar h;
+	private Bitmap b;
+	private System.Windows.Forms.Panel p = new Panel();
+	
+	private float curXZoom;
+	private float curYZoom;
+	private float curZoom;
+	private bool modified;
+	private int tool;
+	private int curX;
+	private int curY;
+	private int xOffset;
+	private int yOffset;
+	private int curVBarPos;
+	private int curHBarPos;
+
+	private unsafe selectableVector* sv;
+	private unsafe comboBoxList* cbl;
+
+	public unsafe manager* getManager(){
+		return m;
+	}
+
+	/// <summary>
+	/// Setting the manager redraws the map, centres both scroll bars on the bitmap and picks a zoom
+	/// that fits the whole track in the window.
+	/// </summary>
+	public unsafe void setManager(manager* m){
+		this.m = m;
+		drawBitmap();
+		// Each scroll bar step moves the map by 5 pixels (see VScrollClickGo), so the range is the
+		// bitmap size divided by 5.
+		v.Maximum = b.Height / 5;
+		v.Value = v.Maximum / 2;
+		h.Maximum = b.Width / 5;
+		h.Value = h.Maximum / 2;
+		// Uses the smaller of the width and height ratios so the whole track fits inside the
+		// window.
+		if ((float)Width / (float)b.Width < (float)Height / (float)b.Height) {
+			setZoom ((float)Width / (float)b.Width);
+		} else {
+			setZoom ((float)Height / (float)b.Height);
+		}
+		RefreshObjectSelector();
+	}
+
+	/// <summary>
+	/// The track is saved under savename before compiling, so the compiled output matches what is
+	/// on disk.
+	/// </summary>
+	public unsafe void compile(sbyte* savename, sbyte* compilename) {
+		save(savename);
+		Module.abk (m, compilename);
+	}
+
+	public unsafe void save(sbyte* name){
+		Module.aad (m, name);
+		Module.abj (m);
+		Module.aae (m);
+	}
+
+	public unsafe bool isModified(){
+		return modified;
+	}
+
+	public unsafe void setTool(int value) {
+		tool = value;
+		Module.aqy (sv);
+		RefreshObjectSelector();
+	}
+
+	public void zoom (float multiplier) {
+		// Dividing by the multiplier means 0.5 doubles the zoom (zoom in) and 2 halves it (zoom
+		// out).
+		setZoom (curXZoom / multiplier);
+		Refresh();
+	}
+
+	public void zoomPercentage (double percentage) {
+		// A percentage of 150 becomes a zoom factor of 1.5.
+		setZoom((float)(percentage / 100));
+		Refresh();
+	}
+
+	/// <summary>
+	/// Exceptions are swallowed, so a paint that fails simply leaves the window undrawn.
+	/// </summary>
+	private void draw(){
+		try{
+			CreateGraphics().Clear (Color.White);
+			CreateGraphics().DrawImage (b, curX, curY);
+		} catch (Exception){
+		}
+	}
+
+	unsafe private void drawBitmap(){
+		// The bitmap spans the track extent at the current zoom plus a 100 pixel margin; the draw
+		// helpers add 50 to each coordinate so the margin is split evenly on both sides.
+		b = new Bitmap ((int)(Math.Abs(Module.abl(m) - Module.abm(m)) * curXZoom + 100), (int)(Math.Abs(Module.abn(m) - Module.abo(m)) * curYZoom + 100));
+		xOffset = (int)(Module.abm(m));
+		yOffset = (int)(Module.abo(m));
+		// Centres the bitmap in the window; the value goes negative when the bitmap is larger than
+		// the window.
+		curX = (Width - b.Width) / 2;
+		curY = (Height - b.Height) / 2;
+		// Lines are drawn first so the node and element circles are painted on top of them.
+		drawLines();
+		drawNodes();
+		drawElements();
+		draw();
+	}
+
+	unsafe private void drawLines(){
+		int e, f, g, i, j, k, r;
+		Color black = Color.Black;
+		Color firebrick = Color.Firebrick;
+
+		for (int p=0; p<Module.aax(m); p++) {
+			// Starts from the last point so the first segment closes the polygon back to point 0.
+			r = (int)((Module.xw(Module.yi(Module.aak(m, (uint)p), Module.yk(Module.aak(m, (uint)p)) - 1)) - xOffset) * curXZoom);
+			k = (int)((Module.xy(Module.yi(Module.aak(m, (uint)p), Module.yk(Module.aak(m, (uint)p)) - 1)) - yOffset) * curYZoom);
+			for (f=0; f<Module.yk(Module.aak(m, (uint)p)); f++) {
+				i = (int)((Module.xw(Module.yi(Module.aak(m, (uint)p), f)) - xOffset) * curXZoom);
+				g = (int)((Module.xy(Module.yi(Module.aak(m, (uint)p), f)) - yOffset) * curYZoom);
+				// With tool 3, the closing edge of the polygon that is first in the selection
+				// vector is left undrawn.
+				if (tool != 3 || f != 0 || Module.aak(m, (uint)p) != Module.ara(sv, 0)) {
+					drawLineInBitmap (black, i, g, r, k);
+				}
+				r = i;
+				k = g;
+			}
+		}
+		for (int p=0; p<Module.aay(m); p++) {
+			r = (int)((Module.xw(Module.yi((room*)Module.aal(m, (uint)p), Module.yk((room*)Module.aal(m, (uint)p)) - 1)) - xOffset) * curXZoom);
+			k = (int)((Module.xy(Module.yi((room*)Module.aal(m, (uint)p), Module.yk((room*)Module.aal(m, (uint)p)) - 1)) - yOffset) * curYZoom);
+			for (e=0; e<Module.yk((room*)Module.aal(m, (uint)p)); e++) {
+				i = (int)((Module.xw(Module.yi((room*)Module.aal(m, (uint)p), e)) - xOffset) * curXZoom);
+				g = (int)((Module.xy(Module.yi((room*)Module.aal(m, (uint)p), e)) - yOffset) * curYZoom);
+				j = 0;
+				if (e == 0){
+					if (Module.aal(m, (uint)p) == Module.ara (sv, 0)){
+						j = 1;
+					}
+				}
+				// This loop assigns tool on every pass, so after drawing rooms tool is 0, or 1
+				// when a room is the first selected object.
+				tool = j;
+				if (j == 0) {
+					drawLineInBitmap (firebrick, i, g, r, k);
+				}
+				r = i;
+				k = g;
+			}
+		}
+	}
+
+	unsafe private void drawNodes(){
+		uint b, c;
+		int f, g, i, k, r, s;
+
+		for (c=0; c<Module.aax(m); c++) {
+			k = (int)((Module.xw(Module.yi(Module.aak(m, c), Module.yk(Module.aak(m, c)) - 1)) - xOffset) * curXZoom);
+			i = (int)((Module.xy(Module.yi(Module.aak(m, c), Module.yk(Module.aak(m, c)) - 1)) - yOffset) * curYZoom);
+			for (s=0; s<Module.yk(Module.aak(m, c)); s++) {
+				g = (int)((Module.xw(Module.yi(Module.aak(m, c), s)) - xOffset) * curXZoom);
+				f = (int)((Module.xy(Module.yi(Module.aak(m, c), s)) - yOffset) * curYZoom);
+				if (Module.wq((selectable*)Module.yi(Module.aak(m, c), s))){
+					drawCircleInBitmap (Color.Purple, g, f, 3);
+					outlineCircleInBitmap (Color.Black, g, f, 3);
+				} else {
+					drawCircleInBitmap (Color.Green, g, f, 3);
+					outlineCircleInBitmap (Color.Black, g, f, 3);
+				}
+				k = g;
+				i = f;
+			}
+		}
+		for (b=0; b<Module.aay(m); b++) {
+			k = (int)((Module.xw(Module.yi((room*)Module.aal(m, b), Module.yk((room*)Module.aal(m, b)) - 1)) - xOffset) * curXZoom);
+			i = (int)((Module.xy(Module.yi((room*)Module.aal(m, b), Module.yk((room*)Module.aal(m, b)) - 1)) - yOffset) * curYZoom);
+			for (r=0; r<Module.yk((room*)Module.aal(m, b)); r++) {
+				g = (int)((Module.xw(Module.yi((room*)Module.aal(m, b), r)) - xOffset) * curXZoom);
+				f = (int)((Module.xy(Module.yi((room*)Module.aal(m, b), r)) - yOffset) * curYZoom);
+				if (Module.wq((selectable*)Module.yi((room*)Module.aal(m, b), r))){
+					drawCircleInBitmap (Color.Aqua, g, f, 3);
+					outlineCircleInBitmap (Color.Black, g, f, 3);
+				} else {
+					drawCircleInBitmap (Color.Green, g, f, 3);
+					outlineCircleInBitmap (Color.Black, g, f, 3);
+				}
+				k = g;
+				i = f;
+			}
+		}
+	}
+
+	unsafe private void drawElements(){
+		uint a;
+		int k, m;
+		Color black = Color.Black;
+
+		for (a=0; a<Module.aaz(this.m); a++) {
+			m = (int)((Module.wu((point*)Module.aam(this.m, a)) - xOffset) * curXZoom);
+			k = (int)((Module.ww((point*)Module.aam(this.m, a)) - yOffset) * curYZoom);
+			if (Module.wq((selectable*)Module.aam(this.m, a))){
+				drawCircleInBitmap (Color.Purple, m, k, 5);
+			} else {
+				drawCircleInBitmap (getColor (Module.xo(Module.aam(this.m, a))), m, k, 5);
+			}
+			outlineCircleInBitmap (black, m, k, 5);
+		}
+		// There are always exactly ten start positions.
+		for (int p=0; p<10; p++) {
+			m = (int)((Module.wu((point*)Module.aao(this.m, p)) - xOffset) * curXZoom);
+			k = (int)((Module.ww((point*)Module.aao(this.m, p)) - yOffset) * curYZoom);
+			if (Module.wq((selectable*)Module.aao(this.m, p))){
+				drawCircleInBitmap (Color.Yellow, m, k, 5);
+			} else {
+				drawCircleInBitmap (Color.Black, m, k, 5);
+			}
+			outlineCircleInBitmap (Color.Red, m, k, 5);
+		}
+	}
+
+	/// <summary>
+	/// The parameters are (x1, y1, x2, y2) despite their names. The loop walks the longer axis so
+	/// each step sets one pixel, and the end point itself is never drawn.
+	/// </summary>
+	void drawLineInBitmap (Color color, int xa, int xb, int ya, int yb) {
+		float xdif = ya - xa;
+		float ydif = yb - xb;
+		float xr;
+		float yr;
+		int sign = 1;
+
+		// If both differences are zero, the else branch's loop runs zero times and nothing is
+		// drawn.
+		if (xdif != 0 && Math.Abs(xdif) > Math.Abs(ydif)) {
+			if (xdif < 0) sign = -1;
+			for (xr=0; xr!=xdif; xr+=sign) {
+				b.SetPixel ((int)(xr + xa) + 50, (int)(xr / xdif * ydif + xb) + 50, color);
+			}
+		} else {
+			if (ydif < 0) sign = -1;
+			for (yr=0; yr!=ydif; yr+=sign) {
+				b.SetPixel ((int)(yr / ydif * xdif + xa) + 50, (int)(yr + xb) + 50, color);
+			}
+		}
+	}
+
+	void drawCircleInBitmap (Color color, int x, int y, int radius) {
+		for (int pi=0; pi<=radius*2; pi++) {
+			for (int ei=0; ei<=radius*2; ei++) {
+				// Fills the pixels whose distance from the centre is at most radius; a radius of 3
+				// covers a 7x7 box.
+				if (radius >= Math.Sqrt (Math.Pow (Math.Abs (pi - radius), 2) + Math.Pow (Math.Abs (ei - radius), 2))) {
+					b.SetPixel (x + ei + 50 - radius, y + pi + 50 - radius, color);
+				}
+			}
+		}
+	}
+
+	void outlineCircleInBitmap (Color color, int x, int y, int radius) {
+		for (int pi=0; pi<=radius*2; pi++) {
+			for (int ei=0; ei<=radius*2; ei++) {
+				// Keeps only the pixels within half a pixel of the radius, giving a one-pixel
+				// ring.
+				if ((radius - .5) <= Math.Sqrt (Math.Pow (Math.Abs (pi - radius), 2) + Math.Pow (Math.Abs (ei - radius), 2)) && (radius + .5) >= Math.Sqrt (Math.Pow (Math.Abs (pi - radius), 2) + Math.Pow (Math.Abs (ei - radius), 2))) {
+					b.SetPixel (x + ei + 50 - radius, y + pi + 50 - radius, color);
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// The Y zoom keeps the bitmap's current aspect ratio. The bitmap is then rebuilt, so b changes
+	/// size after this call.
+	/// </summary>
+	void setZoom (float zoom) {
+		curXZoom = zoom;
+		curYZoom = b.Height * (curXZoom / b.Width);
+		drawBitmap();
+	}
+
+	/// <summary>
+	/// Clears the selected flag on each object before emptying the vector; emptying it first would
+	/// leave those objects marked.
+	/// </summary>
+	unsafe void deselectAll() {
+		for (int p=0; p<Module.arb(sv); p++) {
+			Module.wr (Module.ara(sv, p), false);
+		}
+		Module.aqy (sv);
+	}
+
+	void VScrollClickGo(object sender, System.EventArgs e) {
+		// A scroll step is 5 pixels; the delta from the last position moves the image the opposite
+		// way.
+		curY -= (v.Value - curVBarPos) * 5;
+		curVBarPos = v.Value;
+		Refresh();
+	}
+
+	void HScrollClickGo(object sender, System.EventArgs e) {
+		curX -= (h.Value - curHBarPos) * 5;
+		curHBarPos = h.Value;
+		Refresh();
+	}
+
+	unsafe void RefreshObjectsSelected() {
+		((p.Controls[24] as ListBox).Items).Clear();
+		for (int i=0; i<Module.arb(sv); i++) {
+			((p.Controls[24] as ListBox).Items).Add(new String (Module.arf(cbl, Module.ara(sv, i))));
+		}
+	}
+
+	/// <summary>
+	/// Every element type currently gets yellow.
+	/// </summary>
+	private Color getColor (int elementTypeId) {
+		Color b;
+		Color c = Color.Yellow;
+		b = c;
+		return b;
+	}
+
+	protected override void OnPaint(PaintEventArgs p){
+		draw();
+	}
+}

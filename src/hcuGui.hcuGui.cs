@@ -1,0 +1,232 @@
+using System;
+using System.Drawing;
+using System.ComponentModel;
+using System.Windows.Forms;
+using System.Runtime.InteropServices;
+
+partial class hcuGui : System.Windows.Forms.Form {
+
+    private System.Windows.Forms.Panel toolbox = new Panel();
+    private System.Windows.Forms.Panel properties = new Panel();
+    private System.Windows.Forms.Label lproperties = new Label();
+    private System.Windows.Forms.Label lselected = new Label();
+    private System.Windows.Forms.ComboBox selected = new ComboBox();
+    private System.Windows.Forms.Label objectType = new Label();
+    private System.Windows.Forms.Label lwallTexture = new Label();
+    private System.Windows.Forms.Label lceilTexture = new Label();
+    private System.Windows.Forms.Label lfloorTexture = new Label();
+    private System.Windows.Forms.ComboBox wallTexture = new ComboBox();
+    private System.Windows.Forms.ComboBox ceilTexture = new ComboBox();
+    private System.Windows.Forms.ComboBox floorTexture = new ComboBox();
+    private System.Windows.Forms.TextBox ceiling = new TextBox();
+    private System.Windows.Forms.TextBox floor = new TextBox();
+    private System.Windows.Forms.Label lceiling = new Label();
+    private System.Windows.Forms.Label lfloor = new Label();
+    private System.Windows.Forms.Label positioning = new Label();
+    private System.Windows.Forms.Label lxpos = new Label();
+    private System.Windows.Forms.Label lypos = new Label();
+    private System.Windows.Forms.Label lzpos = new Label();
+    private System.Windows.Forms.Label langle = new Label();
+    private System.Windows.Forms.Label lelementType = new Label();
+    private System.Windows.Forms.TextBox xpos = new TextBox();
+    private System.Windows.Forms.TextBox ypos = new TextBox();
+    private System.Windows.Forms.TextBox zpos = new TextBox();
+    private System.Windows.Forms.TextBox angle = new TextBox();
+    private System.Windows.Forms.ComboBox elementType = new ComboBox();
+    private System.Windows.Forms.ListBox objectsSelected = new ListBox();
+    private System.Windows.Forms.StatusBar statusbar = new StatusBar();
+    private System.Windows.Forms.ToolBar toolbar = new ToolBar();
+    private System.Windows.Forms.OpenFileDialog ofd = new OpenFileDialog();
+    private System.Windows.Forms.SaveFileDialog sfd = new SaveFileDialog();
+    private System.Windows.Forms.SaveFileDialog cfd = new SaveFileDialog();
+
+	private unsafe manager* m;
+	private unsafe HBITMAP__* bmpPointer;
+	private unsafe HBITMAP__* bmpHammer;
+	private unsafe HBITMAP__* bmpHand;
+
+    private System.Windows.Forms.MainMenu makeMainMenu() {
+        System.Windows.Forms.MenuItem[] fileMenuItems, editMenuItems, toolsMenuItems, helpMenuItems;
+        System.Windows.Forms.MainMenu mainMenu = null;
+        fileMenuItems = null;
+        editMenuItems = null;
+        System.Windows.Forms.MenuItem[] viewMenuItems1 = null;
+        System.Windows.Forms.MenuItem[] compileMenuItems1 = null;
+        toolsMenuItems = null;
+        helpMenuItems = null;
+
+        mainMenu = new MainMenu();
+
+        fileMenuItems = new MenuItem[8];
+        fileMenuItems[0] = new MenuItem("&New\tCtrl-N", new System.EventHandler(click_menuFileNew));
+        fileMenuItems[1] = new MenuItem("&Open\tCtrl-O", new System.EventHandler(click_menuFileOpen));
+        fileMenuItems[2] = new MenuItem("&Save\tCtrl-S", new System.EventHandler(click_menuFileSave));
+        fileMenuItems[3] = new MenuItem("&Save As...\tCtrl-A", new System.EventHandler(click_menuFileSaveAs));
+        fileMenuItems[4] = new MenuItem("-");
+        fileMenuItems[5] = new MenuItem("Launch &HoverRace\tF6", new System.EventHandler(click_menuFileLaunchHoverRace));
+        fileMenuItems[6] = new MenuItem("-");
+        fileMenuItems[7] = new MenuItem("E&xit\tAlt-F4", new System.EventHandler(click_menuFileExit));
+
+        mainMenu.MenuItems.Add("&File", fileMenuItems);
+
+        editMenuItems = new MenuItem[8];
+        editMenuItems[0] = new MenuItem("&Undo\tCtrl-Z", new System.EventHandler(click_menuEditUndo));
+        editMenuItems[1] = new MenuItem("&Redo\tCtrl-Y", new System.EventHandler(click_menuEditRedo));
+        editMenuItems[2] = new MenuItem("-");
+        editMenuItems[3] = new MenuItem("Cu&t\tCtrl-X", new System.EventHandler(click_menuEditCut));
+        editMenuItems[4] = new MenuItem("&Copy\tCtrl-C", new System.EventHandler(click_menuEditCopy));
+        editMenuItems[5] = new MenuItem("&Paste\tCtrl-V", new System.EventHandler(click_menuEditPaste));
+        editMenuItems[6] = new MenuItem("-");
+        editMenuItems[7] = new MenuItem("Select &All\tCtrl-A", new System.EventHandler(click_menuEditSelectAll));
+
+        mainMenu.MenuItems.Add("&Edit", editMenuItems);
+
+        viewMenuItems1 = new MenuItem[5];
+        viewMenuItems1[0] = new MenuItem("Zoom &In\t+", new System.EventHandler(click_menuViewZoomIn));
+        viewMenuItems1[1] = new MenuItem("Zoom &Out\t-", new System.EventHandler(click_menuViewZoomOut));
+        viewMenuItems1[2] = new MenuItem("Zoom...\tZ", new System.EventHandler(click_menuViewZoom));
+        viewMenuItems1[3] = new MenuItem("-");
+        viewMenuItems1[4] = new MenuItem("Color scheme...\t", new System.EventHandler(click_menuViewColors));
+
+        mainMenu.MenuItems.Add("&View", viewMenuItems1);
+
+        compileMenuItems1 = new MenuItem[1];
+        compileMenuItems1[0] = new MenuItem("&Compile Track\tF7", new System.EventHandler(click_menuCompileCompile));
+
+        mainMenu.MenuItems.Add("&Compile", compileMenuItems1);
+
+        toolsMenuItems = new MenuItem[7];
+        toolsMenuItems[0] = new MenuItem("&Select\tCtrl-1", new System.EventHandler(click_menuToolsSelect));
+        toolsMenuItems[1] = new MenuItem("Node &Editor\tCtrl-2", new System.EventHandler(click_menuToolsEditNode));
+        toolsMenuItems[2] = new MenuItem("&Move Selection\tCtrl-3", new System.EventHandler(click_menuToolsMoveSelection));
+        toolsMenuItems[3] = new MenuItem("Make &Room\tCtrl-4", new System.EventHandler(click_menuToolsMakeRoom));
+        toolsMenuItems[4] = new MenuItem("Make &Feature\tCtrl-5", new System.EventHandler(click_menuToolsMakeFeature));
+        toolsMenuItems[5] = new MenuItem("Place &Element\tCtrl-6", new System.EventHandler(click_menuToolsPlaceElement));
+        toolsMenuItems[6] = new MenuItem("Place &Initial Position\tCtrl-7", new System.EventHandler(click_menuToolsPlaceInitpos));
+
+        mainMenu.MenuItems.Add("&Tools", toolsMenuItems);
+
+        helpMenuItems = new MenuItem[7];
+        helpMenuItems[0] = new MenuItem("&Index\tF1", new System.EventHandler(click_menuHelpIndex));
+        helpMenuItems[1] = new MenuItem("-");
+        helpMenuItems[2] = new MenuItem("&About HoverCAD Unlimited...", new System.EventHandler(click_menuHelpAbout));
+        helpMenuItems[3] = new MenuItem("&HoverRace.com", new System.EventHandler(click_menuHelpHoverrace));
+        helpMenuItems[4] = new MenuItem("HoverCAD Unlimited &Website", new System.EventHandler(click_menuHelpWebsite));
+        helpMenuItems[5] = new MenuItem("-");
+        helpMenuItems[6] = new MenuItem("Report a bug...", new System.EventHandler(click_menuHelpReportBug));
+
+        mainMenu.MenuItems.Add("&Help", helpMenuItems);
+
+        return mainMenu;
+    }
+    
+    /// <summary>
+    /// Every new document gets the shared properties panel.
+    /// </summary>
+    void makeNewDoc(){
+        guiDoc guiDoc = null;
+        guiDoc = new guiDoc(this, properties);
+        guiDoc.Show();
+    }
+    
+    void click_menuFileNew(object sender, System.EventArgs e){
+        makeNewDoc();
+    }
+    
+    /// <summary>
+    /// Cancelling the dialog leaves the document unsaved.
+    /// </summary>
+    void click_menuFileSaveAs(object sender, System.EventArgs e) {
+        if (sfd.ShowDialog () == DialogResult.Cancel) {
+            return;
+        }
+        saveFile();
+    }
+    
+    void click_menuFileExit(object sender, System.EventArgs e){
+        // Exit is aborted when askToSave returns false.
+        if (!askToSave ()) return;
+        Application.Exit();
+    }
+    
+    void click_menuViewZoomIn(object sender, System.EventArgs e){
+        guiDoc guiDoc = null;
+        guiDoc = (this.ActiveMdiChild) as guiDoc;
+        // Uses the as-cast with no null check, so these handlers need an active guiDoc child
+        // window.
+        guiDoc.zoom (.5f);
+    }
+    
+    void click_menuViewZoomOut(object sender, System.EventArgs e){
+        guiDoc guiDoc = null;
+        guiDoc = (this.ActiveMdiChild) as guiDoc;
+        guiDoc.zoom (2);
+    }
+
+    /// <summary>
+    /// The tool numbers follow the order of the Tools menu: 0 select up to 6 initial position;
+    /// guiDoc gives tool 3 special handling.
+    /// </summary>
+    void click_menuToolsSelect(object sender, System.EventArgs e){
+        guiDoc guiDoc = null;
+        guiDoc = (this.ActiveMdiChild) as guiDoc;
+        guiDoc.setTool (0);
+    }
+
+    void click_menuToolsEditNode(object sender, System.EventArgs e){
+        guiDoc guiDoc = null;
+        guiDoc = (this.ActiveMdiChild) as guiDoc;
+        guiDoc.setTool (1);
+    }
+
+    void click_menuToolsMoveSelection(object sender, System.EventArgs e){
+        guiDoc guiDoc = null;
+        guiDoc = (this.ActiveMdiChild) as guiDoc;
+        guiDoc.setTool (2);
+    }
+
+    void click_menuToolsMakeRoom(object sender, System.EventArgs e){
+        guiDoc guiDoc = null;
+        guiDoc = (this.ActiveMdiChild) as guiDoc;
+        guiDoc.setTool (3);
+    }
+
+    void click_menuToolsMakeFeature(object sender, System.EventArgs e){
+        guiDoc guiDoc = null;
+        guiDoc = (this.ActiveMdiChild) as guiDoc;
+        guiDoc.setTool (4);
+    }
+
+    void click_menuToolsPlaceElement(object sender, System.EventArgs e){
+        guiDoc guiDoc = null;
+        guiDoc = (this.ActiveMdiChild) as guiDoc;
+        guiDoc.setTool (5);
+    }
+    
+    void click_menuToolsPlaceInitpos(object sender, System.EventArgs e){
+        guiDoc guiDoc = null;
+        guiDoc = (this.ActiveMdiChild) as guiDoc;
+        guiDoc.setTool (6);
+    }
+    
+    /// <summary>
+    /// Only the zoom prompt is acted on; its text box is child control 1. The prompter is disposed
+    /// whatever its id.
+    /// </summary>
+    void handlePrompterResults(object sender, System.EventArgs e){
+        prompter p = null;
+        Button b = null;
+        TextBox tb = null;
+        guiDoc guiDoc = null;
+
+        b = sender as Button;
+        p = (b.Parent) as prompter;
+        if (p.getId() == (int)promptIndices.PROMPT_index_zoom) {
+            tb = (p.Controls[1]) as TextBox;
+            guiDoc = (this.ActiveMdiChild) as guiDoc;
+            // double.Parse throws on text that is not a number.
+            guiDoc.zoomPercentage (double.Parse (tb.Text));
+        }
+        p.Dispose();
+    }
+}
