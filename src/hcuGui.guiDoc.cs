@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -25,6 +26,35 @@ partial class guiDoc : System.Windows.Forms.Form {
 
 	private unsafe selectableVector* sv;
 	private unsafe comboBoxList* cbl;
+
+	public string path;
+	private List<IntPtr> undos = new List<IntPtr>();
+	private List<IntPtr> redos = new List<IntPtr>();
+	private static IntPtr clipboard;
+	private float pressX;
+	private float pressY;
+
+	public unsafe guiDoc(hcuGui parent, Panel p) : this(parent, p, Module.aaa()) {
+	}
+
+	public unsafe guiDoc(hcuGui parent, Panel p, manager* m) {
+		MdiParent = parent;
+		Text = "Untitled";
+		BackColor = Color.White;
+		this.p = p;
+		v = new VScrollBar();
+		v.Dock = DockStyle.Right;
+		v.ValueChanged += new System.EventHandler(VScrollClickGo);
+		h = new HScrollBar();
+		h.Dock = DockStyle.Bottom;
+		h.ValueChanged += new System.EventHandler(HScrollClickGo);
+		Controls.Add(v);
+		Controls.Add(h);
+		sv = Module.aqz();
+		cbl = Module.are();
+		curXZoom = curYZoom = 1;
+		setManager(m);
+	}
 
 	public unsafe manager* getManager(){
 		return m;
@@ -66,6 +96,7 @@ partial class guiDoc : System.Windows.Forms.Form {
 		Module.aad (m, name);
 		Module.abj (m);
 		Module.aae (m);
+		modified = false;
 	}
 
 	public unsafe bool isModified(){
@@ -74,7 +105,7 @@ partial class guiDoc : System.Windows.Forms.Form {
 
 	public unsafe void setTool(int value) {
 		tool = value;
-		Module.aqy (sv);
+		deselectAll();
 		RefreshObjectSelector();
 	}
 
@@ -96,7 +127,7 @@ partial class guiDoc : System.Windows.Forms.Form {
 	/// </summary>
 	private void draw(){
 		try{
-			CreateGraphics().Clear (Color.White);
+			CreateGraphics().Clear (BackColor);
 			CreateGraphics().DrawImage (b, curX, curY);
 		} catch (Exception){
 		}
@@ -152,9 +183,6 @@ partial class guiDoc : System.Windows.Forms.Form {
 						j = 1;
 					}
 				}
-				// This loop assigns tool on every pass, so after drawing rooms tool is 0, or 1
-				// when a room is the first selected object.
-				tool = j;
 				if (j == 0) {
 					drawLineInBitmap (firebrick, i, g, r, k);
 				}
@@ -283,12 +311,11 @@ partial class guiDoc : System.Windows.Forms.Form {
 	}
 
 	/// <summary>
-	/// The Y zoom keeps the bitmap's current aspect ratio. The bitmap is then rebuilt, so b changes
-	/// size after this call.
+	/// x and y keep the same zoom. The bitmap is then rebuilt, so b changes size after this call.
 	/// </summary>
 	void setZoom (float zoom) {
 		curXZoom = zoom;
-		curYZoom = b.Height * (curXZoom / b.Width);
+		curYZoom = curXZoom;
 		drawBitmap();
 	}
 
@@ -322,6 +349,165 @@ partial class guiDoc : System.Windows.Forms.Form {
 		for (int i=0; i<Module.arb(sv); i++) {
 			((p.Controls[24] as ListBox).Items).Add(new String (Module.arf(cbl, Module.ara(sv, i))));
 		}
+		selectable* s = Module.ara(sv, 0);
+		p.Controls[2].Text = s == null ? "" : new String (Module.arf(cbl, s));
+		for (int i=0; i<10; i++) {
+			float x;
+			p.Controls[i < 5 ? 6 + i : 14 + i].Text = s != null && Module.ws(s, i, &x) ? x.ToString() : "";
+		}
+	}
+
+	internal unsafe void RefreshObjectSelector() {
+		ComboBox c = p.Controls[1] as ComboBox;
+		Module.ard(cbl, m);
+		c.Items.Clear();
+		for (int i=0; i<Module.arg(cbl); i++) {
+			c.Items.Add(new String (Module.arf(cbl, Module.arh(cbl, i))));
+		}
+		RefreshObjectsSelected();
+	}
+
+	unsafe void select(selectable* s) {
+		Module.wr (s, true);
+		Module.arc (sv, s);
+	}
+
+	/// <summary>
+	/// After a change to the selection alone.
+	/// </summary>
+	void reselected() {
+		drawBitmap();
+		RefreshObjectsSelected();
+	}
+
+	/// <summary>
+	/// Before each change: the track as it was, for Undo.
+	/// </summary>
+	unsafe void remember() {
+		undos.Add((IntPtr)Module.aaj(m, false));
+		redos.Clear();
+	}
+
+	void changed() {
+		modified = true;
+		drawBitmap();
+		RefreshObjectSelector();
+	}
+
+	unsafe void step(List<IntPtr> from, List<IntPtr> to) {
+		if (from.Count == 0) return;
+		deselectAll();
+		to.Add((IntPtr)m);
+		m = (manager*)from[from.Count - 1];
+		from.RemoveAt(from.Count - 1);
+		changed();
+	}
+
+	internal void undo() {
+		step(undos, redos);
+	}
+
+	internal void redo() {
+		step(redos, undos);
+	}
+
+	internal unsafe void copy() {
+		clipboard = (IntPtr)Module.aaj(m, true);
+	}
+
+	internal unsafe void cut() {
+		copy();
+		remember();
+		Module.aap(m);
+		deselectAll();
+		changed();
+	}
+
+	internal unsafe void paste() {
+		if (clipboard == IntPtr.Zero) return;
+		remember();
+		Module.aan(m, (manager*)clipboard);
+		changed();
+	}
+
+	internal unsafe void selectAll() {
+		deselectAll();
+		for (int i=0; i<Module.arg(cbl); i++) {
+			select(Module.arh(cbl, i));
+		}
+		reselected();
+	}
+
+	/// <summary>
+	/// The object selector's entry i alone becomes the selection.
+	/// </summary>
+	internal unsafe void pick(int i) {
+		deselectAll();
+		select(Module.arh(cbl, i));
+		reselected();
+	}
+
+	/// <summary>
+	/// The panel's field at control index i sets its property on every selected object that has
+	/// it; the properties count wall, ceiling and floor textures, ceiling, floor (controls 6 to 10),
+	/// then x, y, z, angle and element type (controls 19 to 23).
+	/// </summary>
+	internal unsafe void edit(int i) {
+		float x;
+		if (!float.TryParse(p.Controls[i].Text, out x)) return;
+		remember();
+		for (int j=0; j<Module.arb(sv); j++) {
+			Module.wt(Module.ara(sv, j), i < 19 ? i - 6 : i - 14, x);
+		}
+		changed();
+	}
+
+	protected override void OnMouseDown(MouseEventArgs e) {
+		pressX = (e.X - curX - 50) / curXZoom + xOffset;
+		pressY = (e.Y - curY - 50) / curYZoom + yOffset;
+	}
+
+	/// <summary>
+	/// Acts on the press and this release by tool; see setTool.
+	/// </summary>
+	protected override unsafe void OnMouseUp(MouseEventArgs e) {
+		float x = (e.X - curX - 50) / curXZoom + xOffset;
+		float y = (e.Y - curY - 50) / curYZoom + yOffset;
+		selectable* s = Module.aaf(m, pressX, pressY, 5 / curXZoom);
+		selectable* first = Module.ara(sv, 0);
+
+		if (tool == 0 || (tool == 3 || tool == 4) && e.Button == MouseButtons.Right) {
+			deselectAll();
+			if (tool == 0 && s != null) select(s);
+			reselected();
+			return;
+		}
+		if (tool == 1 && (s == null || Module.wp(s) != 0)) return;
+		remember();
+		if (tool == 1) Module.wv(s, x - pressX, y - pressY);
+		for (int i=0; tool == 2 && i<Module.arb(sv); i++) {
+			Module.wv(Module.ara(sv, i), x - pressX, y - pressY);
+		}
+		if (tool == 3 || tool == 4) {
+			// The room or feature being made is the first selected; kinds 1 and 2 are room and feature.
+			if (first == null || Module.wp(first) != tool - 2) {
+				deselectAll();
+				first = tool == 3 ? (selectable*)Module.aag(m) : (selectable*)Module.aah(m);
+				select(first);
+			}
+			Module.yj((room*)first, x, y);
+		}
+		if (tool == 5) {
+			deselectAll();
+			select((selectable*)Module.aai(m, x, y));
+		}
+		if (tool == 6) {
+			// Kind 4 is a start position.
+			if (first == null || Module.wp(first) != 4) first = (selectable*)Module.aao(m, 0);
+			Module.wt(first, 5, x);
+			Module.wt(first, 6, y);
+		}
+		changed();
 	}
 
 	/// <summary>

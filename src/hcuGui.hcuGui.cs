@@ -45,6 +45,56 @@ partial class hcuGui : System.Windows.Forms.Form {
 	private unsafe HBITMAP__* bmpHammer;
 	private unsafe HBITMAP__* bmpHand;
 
+    [STAThread]
+    static void Main() {
+        Application.Run(new hcuGui());
+    }
+
+    public hcuGui() {
+        Text = "hcuGui";
+        IsMdiContainer = true;
+        ClientSize = new Size(900, 600);
+        Menu = makeMainMenu();
+        toolbar.Dock = DockStyle.Top;
+        statusbar.Dock = DockStyle.Bottom;
+        toolbox.Dock = DockStyle.Right;
+        toolbox.Width = 230;
+        lproperties.Text = "Properties";
+        lproperties.Dock = DockStyle.Top;
+        properties.Dock = DockStyle.Fill;
+        toolbox.Controls.Add(properties);
+        toolbox.Controls.Add(lproperties);
+        properties.Controls.AddRange(new Control[] { lselected, selected, objectType, lwallTexture, lceilTexture, lfloorTexture, wallTexture, ceilTexture, floorTexture, ceiling, floor, lceiling, lfloor, positioning, lxpos, lypos, lzpos, langle, lelementType, xpos, ypos, zpos, angle, elementType, objectsSelected });
+        Controls.AddRange(new Control[] { toolbox, toolbar, statusbar });
+
+        // Each label, then the field beside it.
+        Control[] rows = { lselected, selected, objectType, null, lwallTexture, wallTexture, lceilTexture, ceilTexture, lfloorTexture, floorTexture, lceiling, ceiling, lfloor, floor, positioning, null, lxpos, xpos, lypos, ypos, lzpos, zpos, langle, angle, lelementType, elementType };
+        string[] names = { "Object", "", "Wall texture", "Ceiling texture", "Floor texture", "Ceiling", "Floor", "Position", "x", "y", "z", "Angle", "Element type" };
+        for (int i=0; i<rows.Length; i+=2) {
+            rows[i].Text = names[i / 2];
+            rows[i].SetBounds(5, 5 + i * 14, rows[i + 1] == null ? 215 : 90, 20);
+            rows[i + 1]?.SetBounds(100, 5 + i * 14, 120, 20);
+        }
+        objectsSelected.SetBounds(5, 5 + rows.Length * 14, 215, 150);
+        selected.DropDownStyle = ComboBoxStyle.DropDownList;
+        selected.SelectionChangeCommitted += new System.EventHandler(pickObject);
+        foreach (ComboBox c in new ComboBox[] { wallTexture, ceilTexture, floorTexture, elementType }) {
+            c.DropDownStyle = ComboBoxStyle.DropDownList;
+            c.SelectionChangeCommitted += new System.EventHandler(editProperty);
+            for (int i=50; c != elementType && i<74; i++) {
+                c.Items.Add(i.ToString());
+            }
+        }
+        elementType.Items.AddRange(new object[] { "151", "152", "170", "200", "201", "202", "203", "204" });
+        foreach (TextBox t in new TextBox[] { ceiling, floor, xpos, ypos, zpos, angle }) {
+            t.Leave += new System.EventHandler(editProperty);
+        }
+        MdiChildActivate += (sender, e) => (ActiveMdiChild as guiDoc)?.RefreshObjectSelector();
+
+        ofd.Filter = sfd.Filter = "Tracks (*.hcu)|*.hcu";
+        cfd.Filter = "Track sources (*.txt)|*.txt";
+    }
+
     private System.Windows.Forms.MainMenu makeMainMenu() {
         System.Windows.Forms.MenuItem[] fileMenuItems, editMenuItems, toolsMenuItems, helpMenuItems;
         System.Windows.Forms.MainMenu mainMenu = null;
@@ -132,6 +182,156 @@ partial class hcuGui : System.Windows.Forms.Form {
     void click_menuFileNew(object sender, System.EventArgs e){
         makeNewDoc();
     }
+
+    static unsafe sbyte* ansi(string s) {
+        return (sbyte*)Marshal.StringToHGlobalAnsi(s);
+    }
+
+    void click_menuFileOpen(object sender, System.EventArgs e){
+        if (ofd.ShowDialog () == DialogResult.Cancel) {
+            return;
+        }
+        openFile(ofd.FileName);
+    }
+
+    unsafe void openFile(string name) {
+        manager* t = Module.aab (ansi (name));
+        if (t == null) {
+            MessageBox.Show("Cannot open " + name, Text);
+            return;
+        }
+        guiDoc guiDoc = new guiDoc(this, properties, t);
+        guiDoc.path = guiDoc.Text = name;
+        guiDoc.Show();
+    }
+
+    void click_menuFileSave(object sender, System.EventArgs e){
+        guiDoc guiDoc = (this.ActiveMdiChild) as guiDoc;
+        if (guiDoc != null) saveDoc(guiDoc);
+    }
+
+    /// <summary>
+    /// A document without a path goes through the Save As dialog; false when that is cancelled.
+    /// </summary>
+    bool saveDoc(guiDoc guiDoc) {
+        if (guiDoc.path == null && sfd.ShowDialog () == DialogResult.Cancel) {
+            return false;
+        }
+        saveAs(guiDoc, guiDoc.path ?? sfd.FileName);
+        return true;
+    }
+
+    void saveFile() {
+        saveAs((this.ActiveMdiChild) as guiDoc, sfd.FileName);
+    }
+
+    unsafe void saveAs(guiDoc guiDoc, string name) {
+        guiDoc.save(ansi (name));
+        guiDoc.path = guiDoc.Text = name;
+    }
+
+    /// <summary>
+    /// False when the user cancels.
+    /// </summary>
+    bool askToSave() {
+        foreach (Form f in MdiChildren) {
+            guiDoc guiDoc = f as guiDoc;
+            if (!guiDoc.isModified()) continue;
+            DialogResult r = MessageBox.Show("Save changes to " + guiDoc.Text + "?", Text, MessageBoxButtons.YesNoCancel);
+            if (r == DialogResult.Cancel || r == DialogResult.Yes && !saveDoc(guiDoc)) return false;
+        }
+        return true;
+    }
+
+    void click_menuFileLaunchHoverRace(object sender, System.EventArgs e){
+        System.Diagnostics.Process.Start("HoverRace.exe");
+    }
+
+    void click_menuEditUndo(object sender, System.EventArgs e){
+        ((this.ActiveMdiChild) as guiDoc)?.undo();
+    }
+
+    void click_menuEditRedo(object sender, System.EventArgs e){
+        ((this.ActiveMdiChild) as guiDoc)?.redo();
+    }
+
+    void click_menuEditCut(object sender, System.EventArgs e){
+        ((this.ActiveMdiChild) as guiDoc)?.cut();
+    }
+
+    void click_menuEditCopy(object sender, System.EventArgs e){
+        ((this.ActiveMdiChild) as guiDoc)?.copy();
+    }
+
+    void click_menuEditPaste(object sender, System.EventArgs e){
+        ((this.ActiveMdiChild) as guiDoc)?.paste();
+    }
+
+    void click_menuEditSelectAll(object sender, System.EventArgs e){
+        ((this.ActiveMdiChild) as guiDoc)?.selectAll();
+    }
+
+    void pickObject(object sender, System.EventArgs e){
+        ((this.ActiveMdiChild) as guiDoc)?.pick(selected.SelectedIndex);
+    }
+
+    /// <summary>
+    /// A text box is acted on only when the user changed it.
+    /// </summary>
+    void editProperty(object sender, System.EventArgs e){
+        TextBox t = sender as TextBox;
+        if (t == null || t.Modified) {
+            ((this.ActiveMdiChild) as guiDoc)?.edit(properties.Controls.IndexOf(sender as Control));
+        }
+    }
+
+    void click_menuViewZoom(object sender, System.EventArgs e){
+        if (this.ActiveMdiChild == null) return;
+        new prompter((int)promptIndices.PROMPT_index_zoom, "Zoom", new string[] { "Zoom in percent:" }, new System.EventHandler(handlePrompterResults)).Show();
+    }
+
+    void click_menuViewColors(object sender, System.EventArgs e){
+        guiDoc guiDoc = (this.ActiveMdiChild) as guiDoc;
+        ColorDialog cd = new ColorDialog();
+        if (guiDoc != null && cd.ShowDialog() == DialogResult.OK) {
+            guiDoc.BackColor = cd.Color;
+            guiDoc.Refresh();
+        }
+    }
+
+    void click_menuCompileCompile(object sender, System.EventArgs e){
+        guiDoc guiDoc = (this.ActiveMdiChild) as guiDoc;
+        if (guiDoc == null || !saveDoc(guiDoc) || cfd.ShowDialog () == DialogResult.Cancel) {
+            return;
+        }
+        unsafe {
+            guiDoc.compile(ansi (guiDoc.path), ansi (cfd.FileName));
+        }
+    }
+
+    void open(string address) {
+        System.Diagnostics.Process.Start("xdg-open", address);
+    }
+
+    void click_menuHelpIndex(object sender, System.EventArgs e){
+        open("http://www.hoverrace.com/hcu/");
+    }
+
+    void click_menuHelpHoverrace(object sender, System.EventArgs e){
+        open("http://www.hoverrace.com/");
+    }
+
+    void click_menuHelpWebsite(object sender, System.EventArgs e){
+        open("http://www.hoverrace.com/hcu/");
+    }
+
+    void click_menuHelpReportBug(object sender, System.EventArgs e){
+        open("http://www.hoverrace.com/hcu/");
+    }
+
+    void click_menuHelpAbout(object sender, System.EventArgs e){
+        MessageBox.Show(Application.ProductName + " " + Application.ProductVersion, "About");
+    }
     
     /// <summary>
     /// Cancelling the dialog leaves the document unsaved.
@@ -152,15 +352,13 @@ partial class hcuGui : System.Windows.Forms.Form {
     void click_menuViewZoomIn(object sender, System.EventArgs e){
         guiDoc guiDoc = null;
         guiDoc = (this.ActiveMdiChild) as guiDoc;
-        // Uses the as-cast with no null check, so these handlers need an active guiDoc child
-        // window.
-        guiDoc.zoom (.5f);
+        guiDoc?.zoom (.5f);
     }
     
     void click_menuViewZoomOut(object sender, System.EventArgs e){
         guiDoc guiDoc = null;
         guiDoc = (this.ActiveMdiChild) as guiDoc;
-        guiDoc.zoom (2);
+        guiDoc?.zoom (2);
     }
 
     /// <summary>
@@ -170,43 +368,43 @@ partial class hcuGui : System.Windows.Forms.Form {
     void click_menuToolsSelect(object sender, System.EventArgs e){
         guiDoc guiDoc = null;
         guiDoc = (this.ActiveMdiChild) as guiDoc;
-        guiDoc.setTool (0);
+        guiDoc?.setTool (0);
     }
 
     void click_menuToolsEditNode(object sender, System.EventArgs e){
         guiDoc guiDoc = null;
         guiDoc = (this.ActiveMdiChild) as guiDoc;
-        guiDoc.setTool (1);
+        guiDoc?.setTool (1);
     }
 
     void click_menuToolsMoveSelection(object sender, System.EventArgs e){
         guiDoc guiDoc = null;
         guiDoc = (this.ActiveMdiChild) as guiDoc;
-        guiDoc.setTool (2);
+        guiDoc?.setTool (2);
     }
 
     void click_menuToolsMakeRoom(object sender, System.EventArgs e){
         guiDoc guiDoc = null;
         guiDoc = (this.ActiveMdiChild) as guiDoc;
-        guiDoc.setTool (3);
+        guiDoc?.setTool (3);
     }
 
     void click_menuToolsMakeFeature(object sender, System.EventArgs e){
         guiDoc guiDoc = null;
         guiDoc = (this.ActiveMdiChild) as guiDoc;
-        guiDoc.setTool (4);
+        guiDoc?.setTool (4);
     }
 
     void click_menuToolsPlaceElement(object sender, System.EventArgs e){
         guiDoc guiDoc = null;
         guiDoc = (this.ActiveMdiChild) as guiDoc;
-        guiDoc.setTool (5);
+        guiDoc?.setTool (5);
     }
     
     void click_menuToolsPlaceInitpos(object sender, System.EventArgs e){
         guiDoc guiDoc = null;
         guiDoc = (this.ActiveMdiChild) as guiDoc;
-        guiDoc.setTool (6);
+        guiDoc?.setTool (6);
     }
     
     /// <summary>
@@ -224,8 +422,10 @@ partial class hcuGui : System.Windows.Forms.Form {
         if (p.getId() == (int)promptIndices.PROMPT_index_zoom) {
             tb = (p.Controls[1]) as TextBox;
             guiDoc = (this.ActiveMdiChild) as guiDoc;
-            // double.Parse throws on text that is not a number.
-            guiDoc.zoomPercentage (double.Parse (tb.Text));
+            double percentage;
+            if (double.TryParse (tb.Text, out percentage)) {
+                guiDoc.zoomPercentage (percentage);
+            }
         }
         p.Dispose();
     }
