@@ -353,7 +353,9 @@ partial class guiDoc : System.Windows.Forms.Form {
 		p.Controls[2].Text = s == null ? "" : new String (Module.arf(cbl, s));
 		for (int i=0; i<10; i++) {
 			float x;
-			p.Controls[i < 5 ? 6 + i : 14 + i].Text = s != null && Module.ws(s, i, &x) ? x.ToString() : "";
+			Control c = p.Controls[i < 5 ? 6 + i : 14 + i];
+			if (c is ComboBox) ((ComboBox)c).SelectedIndex = -1;
+			c.Text = s != null && Module.ws(s, i, &x) ? x.ToString() : "";
 		}
 	}
 
@@ -372,17 +374,11 @@ partial class guiDoc : System.Windows.Forms.Form {
 		Module.arc (sv, s);
 	}
 
-	/// <summary>
-	/// After a change to the selection alone.
-	/// </summary>
 	void reselected() {
 		drawBitmap();
 		RefreshObjectsSelected();
 	}
 
-	/// <summary>
-	/// Before each change: the track as it was, for Undo.
-	/// </summary>
 	unsafe void remember() {
 		undos.Add((IntPtr)Module.aaj(m, false));
 		redos.Clear();
@@ -438,9 +434,6 @@ partial class guiDoc : System.Windows.Forms.Form {
 		reselected();
 	}
 
-	/// <summary>
-	/// The object selector's entry i alone becomes the selection.
-	/// </summary>
 	internal unsafe void pick(int i) {
 		deselectAll();
 		select(Module.arh(cbl, i));
@@ -448,9 +441,7 @@ partial class guiDoc : System.Windows.Forms.Form {
 	}
 
 	/// <summary>
-	/// The panel's field at control index i sets its property on every selected object that has
-	/// it; the properties count wall, ceiling and floor textures, ceiling, floor (controls 6 to 10),
-	/// then x, y, z, angle and element type (controls 19 to 23).
+	/// Controls 6 to 10 and 19 to 23 hold properties 0 to 9 of hcuCore's selectable.
 	/// </summary>
 	internal unsafe void edit(int i) {
 		float x;
@@ -467,9 +458,6 @@ partial class guiDoc : System.Windows.Forms.Form {
 		pressY = (e.Y - curY - 50) / curYZoom + yOffset;
 	}
 
-	/// <summary>
-	/// Acts on the press and this release by tool; see setTool.
-	/// </summary>
 	protected override unsafe void OnMouseUp(MouseEventArgs e) {
 		float x = (e.X - curX - 50) / curXZoom + xOffset;
 		float y = (e.Y - curY - 50) / curYZoom + yOffset;
@@ -489,7 +477,7 @@ partial class guiDoc : System.Windows.Forms.Form {
 			Module.wv(Module.ara(sv, i), x - pressX, y - pressY);
 		}
 		if (tool == 3 || tool == 4) {
-			// The room or feature being made is the first selected; kinds 1 and 2 are room and feature.
+			// Kinds 1 and 2 are room and feature; 4 below is a start position.
 			if (first == null || Module.wp(first) != tool - 2) {
 				deselectAll();
 				first = tool == 3 ? (selectable*)Module.aag(m) : (selectable*)Module.aah(m);
@@ -502,7 +490,6 @@ partial class guiDoc : System.Windows.Forms.Form {
 			select((selectable*)Module.aai(m, x, y));
 		}
 		if (tool == 6) {
-			// Kind 4 is a start position.
 			if (first == null || Module.wp(first) != 4) first = (selectable*)Module.aao(m, 0);
 			Module.wt(first, 5, x);
 			Module.wt(first, 6, y);

@@ -67,7 +67,6 @@ partial class hcuGui : System.Windows.Forms.Form {
         properties.Controls.AddRange(new Control[] { lselected, selected, objectType, lwallTexture, lceilTexture, lfloorTexture, wallTexture, ceilTexture, floorTexture, ceiling, floor, lceiling, lfloor, positioning, lxpos, lypos, lzpos, langle, lelementType, xpos, ypos, zpos, angle, elementType, objectsSelected });
         Controls.AddRange(new Control[] { toolbox, toolbar, statusbar });
 
-        // Each label, then the field beside it.
         Control[] rows = { lselected, selected, objectType, null, lwallTexture, wallTexture, lceilTexture, ceilTexture, lfloorTexture, floorTexture, lceiling, ceiling, lfloor, floor, positioning, null, lxpos, xpos, lypos, ypos, lzpos, zpos, langle, angle, lelementType, elementType };
         string[] names = { "Object", "", "Wall texture", "Ceiling texture", "Floor texture", "Ceiling", "Floor", "Position", "x", "y", "z", "Angle", "Element type" };
         for (int i=0; i<rows.Length; i+=2) {
@@ -210,9 +209,6 @@ partial class hcuGui : System.Windows.Forms.Form {
         if (guiDoc != null) saveDoc(guiDoc);
     }
 
-    /// <summary>
-    /// A document without a path goes through the Save As dialog; false when that is cancelled.
-    /// </summary>
     bool saveDoc(guiDoc guiDoc) {
         if (guiDoc.path == null && sfd.ShowDialog () == DialogResult.Cancel) {
             return false;
@@ -230,9 +226,6 @@ partial class hcuGui : System.Windows.Forms.Form {
         guiDoc.path = guiDoc.Text = name;
     }
 
-    /// <summary>
-    /// False when the user cancels.
-    /// </summary>
     bool askToSave() {
         foreach (Form f in MdiChildren) {
             guiDoc guiDoc = f as guiDoc;
@@ -275,9 +268,6 @@ partial class hcuGui : System.Windows.Forms.Form {
         ((this.ActiveMdiChild) as guiDoc)?.pick(selected.SelectedIndex);
     }
 
-    /// <summary>
-    /// A text box is acted on only when the user changed it.
-    /// </summary>
     void editProperty(object sender, System.EventArgs e){
         TextBox t = sender as TextBox;
         if (t == null || t.Modified) {
