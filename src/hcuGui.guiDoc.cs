@@ -19,8 +19,8 @@ partial class guiDoc : System.Windows.Forms.Form {
 	private int tool;
 	private int curX;
 	private int curY;
-	private int xOffset;
-	private int yOffset;
+	private float xOffset;
+	private float yOffset;
 	private int curVBarPos;
 	private int curHBarPos;
 
@@ -137,8 +137,8 @@ partial class guiDoc : System.Windows.Forms.Form {
 		// The bitmap spans the track extent at the current zoom plus a 100 pixel margin; the draw
 		// helpers add 50 to each coordinate so the margin is split evenly on both sides.
 		b = new Bitmap ((int)(Math.Abs(Module.abl(m) - Module.abm(m)) * curXZoom + 100), (int)(Math.Abs(Module.abn(m) - Module.abo(m)) * curYZoom + 100));
-		xOffset = (int)(Module.abm(m));
-		yOffset = (int)(Module.abo(m));
+		xOffset = Module.abm(m);
+		yOffset = Module.abo(m);
 		// Centres the bitmap in the window; the value goes negative when the bitmap is larger than
 		// the window.
 		curX = (Width - b.Width) / 2;
@@ -374,8 +374,16 @@ partial class guiDoc : System.Windows.Forms.Form {
 		Module.arc (sv, s);
 	}
 
+	/// <summary>
+	/// Redraws with each track point where it was on screen, so a click lands where it is made.
+	/// </summary>
 	void reselected() {
+		float x = curX - xOffset * curXZoom;
+		float y = curY - yOffset * curYZoom;
 		drawBitmap();
+		curX = (int)(x + xOffset * curXZoom);
+		curY = (int)(y + yOffset * curYZoom);
+		Refresh();
 		RefreshObjectsSelected();
 	}
 
@@ -386,7 +394,7 @@ partial class guiDoc : System.Windows.Forms.Form {
 
 	void changed() {
 		modified = true;
-		drawBitmap();
+		reselected();
 		RefreshObjectSelector();
 	}
 

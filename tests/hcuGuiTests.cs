@@ -49,8 +49,8 @@ public unsafe class hcuGuiTests : IDisposable {
 
     void mouse(string what, float x, float y, MouseButtons b = MouseButtons.Left) {
         float z = field<float>(doc, "curXZoom");
-        int px = (int)((x - field<int>(doc, "xOffset")) * z) + field<int>(doc, "curX") + 50;
-        int py = (int)((y - field<int>(doc, "yOffset")) * z) + field<int>(doc, "curY") + 50;
+        int px = (int)((x - field<float>(doc, "xOffset")) * z) + field<int>(doc, "curX") + 50;
+        int py = (int)((y - field<float>(doc, "yOffset")) * z) + field<int>(doc, "curY") + 50;
         call(doc, what, new MouseEventArgs(b, 1, px, py, 0));
     }
     void click(float x, float y, MouseButtons b = MouseButtons.Left) { mouse("OnMouseDown", x, y, b); mouse("OnMouseUp", x, y, b); }
