@@ -414,7 +414,7 @@ partial class hcuGui : System.Windows.Forms.Form {
             guiDoc = (this.ActiveMdiChild) as guiDoc;
             double percentage;
             if (double.TryParse (tb.Text, out percentage)) {
-                guiDoc.zoomPercentage (percentage);
+                guiDoc?.zoomPercentage (percentage);
             }
         }
         p.Dispose();

@@ -123,6 +123,11 @@ public unsafe class hcuGuiTests : IDisposable {
             p.ok.PerformClick();
             Assert.Equal(2f, field<float>(doc, "curXZoom"));
         }
+        menu("click_menuViewZoom");
+        doc.Close();
+        prompter q = Application.OpenForms.OfType<prompter>().Single();
+        q.Controls[1].Text = "50";
+        q.ok.PerformClick();
     }
 
     [Fact] public void ColorSchemeBecomesTheMapsBackground() {
