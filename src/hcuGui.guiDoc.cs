@@ -127,8 +127,10 @@ partial class guiDoc : System.Windows.Forms.Form {
 	/// </summary>
 	private void draw(){
 		try{
-			CreateGraphics().Clear (BackColor);
-			CreateGraphics().DrawImage (b, curX, curY);
+			using (Graphics g = CreateGraphics()) {
+				g.Clear (BackColor);
+				g.DrawImage (b, curX, curY);
+			}
 		} catch (Exception){
 		}
 	}
@@ -136,6 +138,7 @@ partial class guiDoc : System.Windows.Forms.Form {
 	unsafe private void drawBitmap(){
 		// The bitmap spans the track extent at the current zoom plus a 100 pixel margin; the draw
 		// helpers add 50 to each coordinate so the margin is split evenly on both sides.
+		b?.Dispose();
 		b = new Bitmap ((int)(Math.Abs(Module.abl(m) - Module.abm(m)) * curXZoom + 100), (int)(Math.Abs(Module.abn(m) - Module.abo(m)) * curYZoom + 100));
 		xOffset = Module.abm(m);
 		yOffset = Module.abo(m);
