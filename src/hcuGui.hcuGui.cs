@@ -173,9 +173,7 @@ partial class hcuGui : System.Windows.Forms.Form {
     /// Every new document gets the shared properties panel.
     /// </summary>
     void makeNewDoc(){
-        guiDoc guiDoc = null;
-        guiDoc = new guiDoc(this, properties);
-        guiDoc.Show();
+        new guiDoc(this, properties).Show();
     }
     
     void click_menuFileNew(object sender, System.EventArgs e){
@@ -340,15 +338,11 @@ partial class hcuGui : System.Windows.Forms.Form {
     }
     
     void click_menuViewZoomIn(object sender, System.EventArgs e){
-        guiDoc guiDoc = null;
-        guiDoc = (this.ActiveMdiChild) as guiDoc;
-        guiDoc?.zoom (.5f);
+        ((this.ActiveMdiChild) as guiDoc)?.zoom (.5f);
     }
     
     void click_menuViewZoomOut(object sender, System.EventArgs e){
-        guiDoc guiDoc = null;
-        guiDoc = (this.ActiveMdiChild) as guiDoc;
-        guiDoc?.zoom (2);
+        ((this.ActiveMdiChild) as guiDoc)?.zoom (2);
     }
 
     /// <summary>
@@ -356,45 +350,31 @@ partial class hcuGui : System.Windows.Forms.Form {
     /// guiDoc gives tool 3 special handling.
     /// </summary>
     void click_menuToolsSelect(object sender, System.EventArgs e){
-        guiDoc guiDoc = null;
-        guiDoc = (this.ActiveMdiChild) as guiDoc;
-        guiDoc?.setTool (0);
+        ((this.ActiveMdiChild) as guiDoc)?.setTool (0);
     }
 
     void click_menuToolsEditNode(object sender, System.EventArgs e){
-        guiDoc guiDoc = null;
-        guiDoc = (this.ActiveMdiChild) as guiDoc;
-        guiDoc?.setTool (1);
+        ((this.ActiveMdiChild) as guiDoc)?.setTool (1);
     }
 
     void click_menuToolsMoveSelection(object sender, System.EventArgs e){
-        guiDoc guiDoc = null;
-        guiDoc = (this.ActiveMdiChild) as guiDoc;
-        guiDoc?.setTool (2);
+        ((this.ActiveMdiChild) as guiDoc)?.setTool (2);
     }
 
     void click_menuToolsMakeRoom(object sender, System.EventArgs e){
-        guiDoc guiDoc = null;
-        guiDoc = (this.ActiveMdiChild) as guiDoc;
-        guiDoc?.setTool (3);
+        ((this.ActiveMdiChild) as guiDoc)?.setTool (3);
     }
 
     void click_menuToolsMakeFeature(object sender, System.EventArgs e){
-        guiDoc guiDoc = null;
-        guiDoc = (this.ActiveMdiChild) as guiDoc;
-        guiDoc?.setTool (4);
+        ((this.ActiveMdiChild) as guiDoc)?.setTool (4);
     }
 
     void click_menuToolsPlaceElement(object sender, System.EventArgs e){
-        guiDoc guiDoc = null;
-        guiDoc = (this.ActiveMdiChild) as guiDoc;
-        guiDoc?.setTool (5);
+        ((this.ActiveMdiChild) as guiDoc)?.setTool (5);
     }
     
     void click_menuToolsPlaceInitpos(object sender, System.EventArgs e){
-        guiDoc guiDoc = null;
-        guiDoc = (this.ActiveMdiChild) as guiDoc;
-        guiDoc?.setTool (6);
+        ((this.ActiveMdiChild) as guiDoc)?.setTool (6);
     }
     
     /// <summary>
