@@ -512,10 +512,7 @@ partial class guiDoc : System.Windows.Forms.Form {
 	/// Every element type currently gets yellow.
 	/// </summary>
 	private Color getColor (int elementTypeId) {
-		Color b;
-		Color c = Color.Yellow;
-		b = c;
-		return b;
+		return Color.Yellow;
 	}
 
 	protected override void OnPaint(PaintEventArgs p){
