@@ -99,8 +99,8 @@ partial class hcuGui : System.Windows.Forms.Form {
         System.Windows.Forms.MainMenu mainMenu = null;
         fileMenuItems = null;
         editMenuItems = null;
-        System.Windows.Forms.MenuItem[] viewMenuItems1 = null;
-        System.Windows.Forms.MenuItem[] compileMenuItems1 = null;
+        System.Windows.Forms.MenuItem[] viewMenuItems = null;
+        System.Windows.Forms.MenuItem[] compileMenuItems = null;
         toolsMenuItems = null;
         helpMenuItems = null;
 
@@ -130,19 +130,19 @@ partial class hcuGui : System.Windows.Forms.Form {
 
         mainMenu.MenuItems.Add("&Edit", editMenuItems);
 
-        viewMenuItems1 = new MenuItem[5];
-        viewMenuItems1[0] = new MenuItem("Zoom &In\t+", new System.EventHandler(click_menuViewZoomIn));
-        viewMenuItems1[1] = new MenuItem("Zoom &Out\t-", new System.EventHandler(click_menuViewZoomOut));
-        viewMenuItems1[2] = new MenuItem("Zoom...\tZ", new System.EventHandler(click_menuViewZoom));
-        viewMenuItems1[3] = new MenuItem("-");
-        viewMenuItems1[4] = new MenuItem("Color scheme...\t", new System.EventHandler(click_menuViewColors));
+        viewMenuItems = new MenuItem[5];
+        viewMenuItems[0] = new MenuItem("Zoom &In\t+", new System.EventHandler(click_menuViewZoomIn));
+        viewMenuItems[1] = new MenuItem("Zoom &Out\t-", new System.EventHandler(click_menuViewZoomOut));
+        viewMenuItems[2] = new MenuItem("Zoom...\tZ", new System.EventHandler(click_menuViewZoom));
+        viewMenuItems[3] = new MenuItem("-");
+        viewMenuItems[4] = new MenuItem("Color scheme...\t", new System.EventHandler(click_menuViewColors));
 
-        mainMenu.MenuItems.Add("&View", viewMenuItems1);
+        mainMenu.MenuItems.Add("&View", viewMenuItems);
 
-        compileMenuItems1 = new MenuItem[1];
-        compileMenuItems1[0] = new MenuItem("&Compile Track\tF7", new System.EventHandler(click_menuCompileCompile));
+        compileMenuItems = new MenuItem[1];
+        compileMenuItems[0] = new MenuItem("&Compile Track\tF7", new System.EventHandler(click_menuCompileCompile));
 
-        mainMenu.MenuItems.Add("&Compile", compileMenuItems1);
+        mainMenu.MenuItems.Add("&Compile", compileMenuItems);
 
         toolsMenuItems = new MenuItem[7];
         toolsMenuItems[0] = new MenuItem("&Select\tCtrl-1", new System.EventHandler(click_menuToolsSelect));
