@@ -237,39 +237,39 @@ partial class guiDoc : System.Windows.Forms.Form {
 
 	unsafe private void drawElements(){
 		uint a;
-		int k, m;
+		int x, y;
 		Color black = Color.Black;
 
-		for (a=0; a<Module.aaz(this.m); a++) {
-			m = (int)((Module.wu((point*)Module.aam(this.m, a)) - xOffset) * curXZoom);
-			k = (int)((Module.ww((point*)Module.aam(this.m, a)) - yOffset) * curYZoom);
-			if (Module.wq((selectable*)Module.aam(this.m, a))){
-				drawCircleInBitmap (Color.Purple, m, k, 5);
+		for (a=0; a<Module.aaz(m); a++) {
+			x = (int)((Module.wu((point*)Module.aam(m, a)) - xOffset) * curXZoom);
+			y = (int)((Module.ww((point*)Module.aam(m, a)) - yOffset) * curYZoom);
+			if (Module.wq((selectable*)Module.aam(m, a))){
+				drawCircleInBitmap (Color.Purple, x, y, 5);
 			} else {
-				drawCircleInBitmap (getColor (Module.xo(Module.aam(this.m, a))), m, k, 5);
+				drawCircleInBitmap (getColor (Module.xo(Module.aam(m, a))), x, y, 5);
 			}
-			outlineCircleInBitmap (black, m, k, 5);
+			outlineCircleInBitmap (black, x, y, 5);
 		}
 		// There are always exactly ten start positions.
 		for (int p=0; p<10; p++) {
-			m = (int)((Module.wu((point*)Module.aao(this.m, p)) - xOffset) * curXZoom);
-			k = (int)((Module.ww((point*)Module.aao(this.m, p)) - yOffset) * curYZoom);
-			if (Module.wq((selectable*)Module.aao(this.m, p))){
-				drawCircleInBitmap (Color.Yellow, m, k, 5);
+			x = (int)((Module.wu((point*)Module.aao(m, p)) - xOffset) * curXZoom);
+			y = (int)((Module.ww((point*)Module.aao(m, p)) - yOffset) * curYZoom);
+			if (Module.wq((selectable*)Module.aao(m, p))){
+				drawCircleInBitmap (Color.Yellow, x, y, 5);
 			} else {
-				drawCircleInBitmap (Color.Black, m, k, 5);
+				drawCircleInBitmap (Color.Black, x, y, 5);
 			}
-			outlineCircleInBitmap (Color.Red, m, k, 5);
+			outlineCircleInBitmap (Color.Red, x, y, 5);
 		}
 	}
 
 	/// <summary>
-	/// The parameters are (x1, y1, x2, y2) despite their names. The loop walks the longer axis so
+	/// Draws from (x1, y1) towards (x2, y2). The loop walks the longer axis so
 	/// each step sets one pixel, and the end point itself is never drawn.
 	/// </summary>
-	void drawLineInBitmap (Color color, int xa, int xb, int ya, int yb) {
-		float xdif = ya - xa;
-		float ydif = yb - xb;
+	void drawLineInBitmap (Color color, int x1, int y1, int x2, int y2) {
+		float xdif = x2 - x1;
+		float ydif = y2 - y1;
 		float xr;
 		float yr;
 		int sign = 1;
@@ -279,35 +279,35 @@ partial class guiDoc : System.Windows.Forms.Form {
 		if (xdif != 0 && Math.Abs(xdif) > Math.Abs(ydif)) {
 			if (xdif < 0) sign = -1;
 			for (xr=0; xr!=xdif; xr+=sign) {
-				b.SetPixel ((int)(xr + xa) + 50, (int)(xr / xdif * ydif + xb) + 50, color);
+				b.SetPixel ((int)(xr + x1) + 50, (int)(xr / xdif * ydif + y1) + 50, color);
 			}
 		} else {
 			if (ydif < 0) sign = -1;
 			for (yr=0; yr!=ydif; yr+=sign) {
-				b.SetPixel ((int)(yr / ydif * xdif + xa) + 50, (int)(yr + xb) + 50, color);
+				b.SetPixel ((int)(yr / ydif * xdif + x1) + 50, (int)(yr + y1) + 50, color);
 			}
 		}
 	}
 
 	void drawCircleInBitmap (Color color, int x, int y, int radius) {
-		for (int pi=0; pi<=radius*2; pi++) {
-			for (int ei=0; ei<=radius*2; ei++) {
+		for (int row=0; row<=radius*2; row++) {
+			for (int col=0; col<=radius*2; col++) {
 				// Fills the pixels whose distance from the centre is at most radius; a radius of 3
 				// covers a 7x7 box.
-				if (radius >= Math.Sqrt (Math.Pow (Math.Abs (pi - radius), 2) + Math.Pow (Math.Abs (ei - radius), 2))) {
-					b.SetPixel (x + ei + 50 - radius, y + pi + 50 - radius, color);
+				if (radius >= Math.Sqrt (Math.Pow (Math.Abs (row - radius), 2) + Math.Pow (Math.Abs (col - radius), 2))) {
+					b.SetPixel (x + col + 50 - radius, y + row + 50 - radius, color);
 				}
 			}
 		}
 	}
 
 	void outlineCircleInBitmap (Color color, int x, int y, int radius) {
-		for (int pi=0; pi<=radius*2; pi++) {
-			for (int ei=0; ei<=radius*2; ei++) {
+		for (int row=0; row<=radius*2; row++) {
+			for (int col=0; col<=radius*2; col++) {
 				// Keeps only the pixels within half a pixel of the radius, giving a one-pixel
 				// ring.
-				if ((radius - .5) <= Math.Sqrt (Math.Pow (Math.Abs (pi - radius), 2) + Math.Pow (Math.Abs (ei - radius), 2)) && (radius + .5) >= Math.Sqrt (Math.Pow (Math.Abs (pi - radius), 2) + Math.Pow (Math.Abs (ei - radius), 2))) {
-					b.SetPixel (x + ei + 50 - radius, y + pi + 50 - radius, color);
+				if ((radius - .5) <= Math.Sqrt (Math.Pow (Math.Abs (row - radius), 2) + Math.Pow (Math.Abs (col - radius), 2)) && (radius + .5) >= Math.Sqrt (Math.Pow (Math.Abs (row - radius), 2) + Math.Pow (Math.Abs (col - radius), 2))) {
+					b.SetPixel (x + col + 50 - radius, y + row + 50 - radius, color);
 				}
 			}
 		}
@@ -515,7 +515,7 @@ partial class guiDoc : System.Windows.Forms.Form {
 		return Color.Yellow;
 	}
 
-	protected override void OnPaint(PaintEventArgs p){
+	protected override void OnPaint(PaintEventArgs e){
 		draw();
 	}
 }
